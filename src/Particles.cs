@@ -36,8 +36,8 @@ namespace Labyrinth
 		{
 			Vector2 pos;
 
-			pos.X = Position.X - LabyrinthGame.CameraPositionX + LabyrinthGame.Width / 2;
-			pos.Y = (Position.Y - LabyrinthGame.CameraPositionY + LabyrinthGame.Height / 2);
+			pos.X = Position.X - LabyrinthGame.CameraPositionX + LabyrinthGame.screenWidth / 2;
+			pos.Y = (Position.Y - LabyrinthGame.CameraPositionY + LabyrinthGame.screenHeight / 2);
 
 			Sprite.PositionX = pos.X;
 			Sprite.PositionY = pos.Y;
