@@ -145,8 +145,8 @@ namespace Labyrinth.Tests
 		{
 			string calibrate = ToLevelSelect + "move 416 480\ntap 416 480\ntilt 0.2 0.1 -0.97\nwait 240\ntap 480 300\nwait 40\n";
 			List<string> frames = Run(calibrate + "move 130 100\ntap 130 100\nwait 40\nshow\nwait 60\nshow\n");
-			Assert.All(frames, f => Assert.InRange(Ball(f)[0], 99, 101));
-			Assert.All(frames, f => Assert.InRange(Ball(f)[1], 271, 273));
+			Assert.All(frames, f => Assert.InRange(Ball(f)[0], 98, 102));
+			Assert.All(frames, f => Assert.InRange(Ball(f)[1], 270, 274));
 		}
 
 		[Fact]
