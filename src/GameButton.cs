@@ -103,7 +103,8 @@ namespace Labyrinth
 				// drawn, while CheckHighlight measures from the normal texture only.
 				pos.X = gb.Position.X + b.Texture.Width / 4;
 				pos.Y = gb.Position.Y + b.Texture.Height / 4;
-				b.drawAtPointScale(pos.X, pos.Y, gb.Scale, 0.0f);
+				if (gb.Visible == true)
+					b.drawAtPointScale(pos.X, pos.Y, gb.Scale, 0.0f);
 
 				temp = temp.Next;
 			}

@@ -424,8 +424,8 @@ namespace Labyrinth
 			{
 				for(int l=0;l<=32;l++)
 				{
-					int x = nBX+l-16;
-					int y = nBY+k-16;
+					int x = Math.Min(nBX+l-16, 959);
+					int y = Math.Min(nBY+k-16, 543);
 					
 					byte type;
 					type = GetWall(x,y);

@@ -19,6 +19,7 @@ namespace Labyrinth.Tests
 			LabyrinthGame.Textures = new GameTexture[(int)LabyrinthGame.TextureNames.kNumTextures];
 			LabyrinthGame.Textures[Button] = new GameTexture();
 			LabyrinthGame.Textures[Button].Texture = new Texture2D(Path.Combine(AppContext.BaseDirectory, "Application/assets/levelbutton.png"), false);
+			LabyrinthGame.Textures[Button].Init();
 			LabyrinthGame.Textures[(int)LabyrinthGame.TextureNames.kTexture_Fade] = new GameTexture();
 			for (int i = 0; i < LabyrinthGame.soundPlayer.Length; i++)
 				LabyrinthGame.soundPlayer[i] = new SoundPlayer();
@@ -51,6 +52,9 @@ namespace Labyrinth.Tests
 			buttons.CreateButton(Button, Button, new Vector2(110, 100), 3).Visible = false;
 			buttons.CheckHighlight(105, 100);
 			Assert.Equal(2, buttons.SelectedButton);
+			SampleDraw.frame.Clear();
+			buttons.Draw();
+			Assert.Equal(2, SampleDraw.frame.Count);
 		}
 
 		[Fact]
@@ -129,7 +133,7 @@ namespace Labyrinth.Tests
 		}
 
 		[Fact]
-		public void WallReflectsTheBall()
+		public void WallReflectsTheBallAndTheScreenEdgeStopsIt()
 		{
 			LabyrinthGame.LevelBuffer = new byte[960 * 544 * 4];
 			for (int y = 0; y < 544; y++)
@@ -141,6 +145,12 @@ namespace Labyrinth.Tests
 				LabyrinthGame.MoveBall(new Vector2(0, 0));
 			Assert.True(LabyrinthGame.Velocity.X < 0);
 			Assert.True(LabyrinthGame.Ball.X < 184);
+
+			LabyrinthGame.LevelBuffer = new byte[960 * 544 * 4];
+			LabyrinthGame.Ball = new Vector2(943, 527);
+			LabyrinthGame.Velocity = new Vector2(2, 2);
+			LabyrinthGame.MoveBall(new Vector2(0, 0));
+			Assert.Equal(new Vector2(944, 528), LabyrinthGame.Ball);
 		}
 
 		[Fact]
