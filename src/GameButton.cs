@@ -117,12 +117,6 @@ namespace Labyrinth
 
 		public void RemoveAllButtons()
 		{
-			LinkedListNode<GameButton> temp = ButtonList.First;
-			while (temp != null)
-			{
-
-				temp = temp.Next;
-			}
 			ButtonList.Clear();
 		}
 		/// <summary>

@@ -62,9 +62,6 @@ namespace Labyrinth
 
 		public void drawAtPointClip2(float posx, float posy, int y)
 		{
-
-			float tempy = ((480.0f - y) / 480.0f);
-			posy = 480.0f - posy;
 		}
 
 		/// <summary>
@@ -98,16 +95,9 @@ namespace Labyrinth
 
 		public void drawCausticTile(float x, float y,float a1,float a2, float a3, float a4,float waveoffset)
 		{
-			float texcoordx = waveoffset;
-			float texcoordy = 0;
-			float texcoordx2 = 1+waveoffset;
-			float texcoordy2 = 1;
-
 		}
 		public void drawInRectAlphaWater(float y, float a)
 		{
-			float x= 50;
-
 		}
 
 		/// <summary>

@@ -217,14 +217,13 @@ namespace Labyrinth
 		{
 			Buttons.RemoveAllButtons();
 
-			GameButton button;
 			Vector2 position = new Vector2(0.0f,0.0f);
 						
 			position.X = 416;
 			position.Y = 202;			
-			button = Buttons.CreateButton( (int)TextureNames.kTexture_ResumeButton, (int)TextureNames.kTexture_ResumeButton, position, 0 );
+			Buttons.CreateButton( (int)TextureNames.kTexture_ResumeButton, (int)TextureNames.kTexture_ResumeButton, position, 0 );
 			position.Y = 292;			
-			button = Buttons.CreateButton( (int)TextureNames.kTexture_QuitButton, (int)TextureNames.kTexture_QuitButton, position, 1 );
+			Buttons.CreateButton( (int)TextureNames.kTexture_QuitButton, (int)TextureNames.kTexture_QuitButton, position, 1 );
 			
 			Paused = true;
 			soundPlayer[(int)SoundNames.kSound_BallRoll].Volume = 0.0f;
@@ -382,8 +381,7 @@ namespace Labyrinth
 			if(velLength > 0)
 			{
 				// get normalized
-				Vector2 temp = Velocity.Normalize()*velLength;			
-				Velocity = temp;
+				Velocity = Velocity.Normalize()*velLength;
 			}
 			
 			Vector2 oldBallPosition = Ball;
@@ -431,7 +429,7 @@ namespace Labyrinth
 					type = GetWall(x,y);
 					if(type > 128)
 					{
-						Vector2 line = new Vector2((float)(l-16), (float)(k-16));
+						Vector2 line = new Vector2(l-16, k-16);
 						float len = line.Length();
 						
 						if(len <= 16 && len > 14)
@@ -585,9 +583,7 @@ namespace Labyrinth
 		{
 			Buttons.RemoveAllButtons();
 			
-			GameButton button;
 			Vector2 position = new Vector2(0.0f,0.0f);
-			string str;
 			
 			for(int j=0;j<3;j++)
 			{
@@ -598,17 +594,17 @@ namespace Labyrinth
 					
 					int var = j*10+i;
 					if(LevelLocked[var] == 0)
-						button = Buttons.CreateButton( (int)TextureNames.kTexture_LevelButton, (int)TextureNames.kTexture_LevelButton, position, var);
+						Buttons.CreateButton( (int)TextureNames.kTexture_LevelButton, (int)TextureNames.kTexture_LevelButton, position, var);
 					else if(LevelLocked[var] == 1)
-						button = Buttons.CreateButton( (int)TextureNames.kTexture_Lock, (int)TextureNames.kTexture_Lock, position, var);
+						Buttons.CreateButton( (int)TextureNames.kTexture_Lock, (int)TextureNames.kTexture_Lock, position, var);
 					else if(LevelLocked[var] == 2)
-						button = Buttons.CreateButton( (int)TextureNames.kTexture_LevelButtonCheck, (int)TextureNames.kTexture_LevelButtonCheck, position, var);
+						Buttons.CreateButton( (int)TextureNames.kTexture_LevelButtonCheck, (int)TextureNames.kTexture_LevelButtonCheck, position, var);
 				}
 			}
 			
 			position.X = 416;
 			position.Y = 480;
-			button = Buttons.CreateButton( (int)TextureNames.kTexture_CalibrateButton, (int)TextureNames.kTexture_CalibrateButton, position, 600 );
+			Buttons.CreateButton( (int)TextureNames.kTexture_CalibrateButton, (int)TextureNames.kTexture_CalibrateButton, position, 600 );
 		}
 		
 		public static void OnEnterLevelSelectMenu()
@@ -768,10 +764,6 @@ namespace Labyrinth
 		public static void MakeCalibrateMenuButtons()
 		{
 			Buttons.RemoveAllButtons();
-			
-			GameButton button;
-			Vector2 position = new Vector2(0.0f,0.0f);
-			string str;
 		}
 		
 		public static void OnEnterCalibrateMenu()

@@ -141,7 +141,6 @@ namespace Labyrinth
 				Particle p = temp2.Value;
 				ParticleList.Remove(p);
 				p.Sprite.Dispose();
-				p = null;
 				temp2 = temp2.Next;
 			}
 			ParticlesToRemove.Clear();
