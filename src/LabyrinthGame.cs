@@ -70,8 +70,8 @@ namespace Labyrinth
 		public static Bgm bgm;
 		public static BgmPlayer bgmPlayer;
 		public static GameTexture[] Textures;
-		public static Sound[] sounds = new Sound[6];
-		public static SoundPlayer[] soundPlayer = new SoundPlayer[6];
+		public static Sound[] sounds = new Sound[(int)SoundNames.kNumSounds];
+		public static SoundPlayer[] soundPlayer = new SoundPlayer[(int)SoundNames.kNumSounds];
 		
 		public static ButtonSystem Buttons;
 		public static ParticleSystem Particles;
@@ -175,7 +175,7 @@ namespace Labyrinth
 				FadeFinished = false;
 			}
 			
-			Textures[(int)TextureNames.kTexture_MainMenu].drawAtPoint(480,272);
+			Textures[(int)TextureNames.kTexture_MainMenu].drawAtPoint(halfscreenWidth,halfscreenHeight);
 
 			TapTimer += dTime*2.0f;
 
@@ -539,7 +539,7 @@ namespace Labyrinth
 				CheckGoal();
 			}
 			
-			Textures[(int)TextureNames.kTexture_Level].drawAtPoint(480,272);	
+			Textures[(int)TextureNames.kTexture_Level].drawAtPoint(halfscreenWidth,halfscreenHeight);	
 			
 			for(int i=0;i<NumHoles;i++)
 			{
@@ -678,7 +678,7 @@ namespace Labyrinth
 				FadeFinished = false;
 			}
 			
-			Textures[(int)TextureNames.kTexture_MenuBack].drawAtPoint(480,272);
+			Textures[(int)TextureNames.kTexture_MenuBack].drawAtPoint(halfscreenWidth,halfscreenHeight);
 			
 			Buttons.Update(dTime);
 			Buttons.Draw();
@@ -822,7 +822,7 @@ namespace Labyrinth
 				FadeFinished = false;
 			}
 			
-			Textures[(int)TextureNames.kTexture_CalibrateBack].drawAtPoint(480,272);
+			Textures[(int)TextureNames.kTexture_CalibrateBack].drawAtPoint(halfscreenWidth,halfscreenHeight);
 			
 			Buttons.Update(dTime);
 			Buttons.Draw();
@@ -961,7 +961,7 @@ namespace Labyrinth
 					}
 				}
 		
-				Textures[(int)TextureNames.kTexture_Fade].drawInRectColor(0,0,960,544,0x00000000,0x00000000,0x00000000,(uint)((1.0f-FadeValue)*255));	// fade in or fade out
+				Textures[(int)TextureNames.kTexture_Fade].drawInRectColor(0,0,screenWidth,screenHeight,0x00000000,0x00000000,0x00000000,(uint)((1.0f-FadeValue)*255));	// fade in or fade out
 			}
 		}
 		
