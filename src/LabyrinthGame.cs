@@ -569,10 +569,10 @@ namespace Labyrinth
 					position.X = i*74 + 130;
 					position.Y = j*74 + 100;
 					
-					int var = j*10+i;
-					if(LevelLocked[var] != 1)
+					int level = j*10+i;
+					if(LevelLocked[level] != 1)
 					{
-						str = String.Format("{0}",var+1);
+						str = String.Format("{0}",level+1);
 						SampleDraw.DrawText(str,0xFFFFFFFF,(int)position.X+17,(int)position.Y+17);
 					}
 				}
@@ -592,13 +592,13 @@ namespace Labyrinth
 					position.X = i*74 + 130;
 					position.Y = j*74 + 100;
 					
-					int var = j*10+i;
-					if(LevelLocked[var] == 0)
-						Buttons.CreateButton( (int)TextureNames.kTexture_LevelButton, (int)TextureNames.kTexture_LevelButton, position, var);
-					else if(LevelLocked[var] == 1)
-						Buttons.CreateButton( (int)TextureNames.kTexture_Lock, (int)TextureNames.kTexture_Lock, position, var);
-					else if(LevelLocked[var] == 2)
-						Buttons.CreateButton( (int)TextureNames.kTexture_LevelButtonCheck, (int)TextureNames.kTexture_LevelButtonCheck, position, var);
+					int level = j*10+i;
+					if(LevelLocked[level] == 0)
+						Buttons.CreateButton( (int)TextureNames.kTexture_LevelButton, (int)TextureNames.kTexture_LevelButton, position, level);
+					else if(LevelLocked[level] == 1)
+						Buttons.CreateButton( (int)TextureNames.kTexture_Lock, (int)TextureNames.kTexture_Lock, position, level);
+					else if(LevelLocked[level] == 2)
+						Buttons.CreateButton( (int)TextureNames.kTexture_LevelButtonCheck, (int)TextureNames.kTexture_LevelButtonCheck, position, level);
 				}
 			}
 			
